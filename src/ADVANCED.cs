@@ -51,4 +51,11 @@ namespace IPFilterGUI
         Pass,
         Next
     }
+
+    enum IPPROTOCOL : byte
+    {
+        ICMP = 1,
+        TCP = 6,
+        UDP = 17
+    }
 }

@@ -76,10 +76,12 @@ namespace IPFilterGUI
 			System.Array.Copy(array, pos, ascii, 0, 128);
 			ascii[126] = 255;
 			ascii[127] = 0;
-			// The pattern text is not rebuilt from the bytes, so a loaded item is described as
-			// "Any" and is written back with only the empty-pattern marker unless ascii_string is
-			// set again.
-			ascii_string = null;
+			// The pattern text is rebuilt from the bytes before the first 255, 0 marker; an empty
+			// pattern gives null.
+			int end = 0;
+			while(ascii[end] != 255 || ascii[end+1] != 0)
+				end++;
+			ascii_string = (end == 0) ? null : System.Text.Encoding.Default.GetString(ascii, 0, end);
 			pos += 128;
 			ascii_equal = (FilterValue)array[pos++];
 		}
