@@ -40,18 +40,21 @@ namespace IPFilterGUI.Tests
 		public void ListCommandsSwitchFlagsAndMoveRules()
 		{
 			Ui.NewRuleStore();
+			using (MainForm setup = new MainForm())
+			{
+				setup.Show();
+				TCPUDPFilterItem udp = new TCPUDPFilterItem(FilterType.UDP);
+				udp.head.index = 99999;
+				setup.AddNewItem(FilterType.IP4, new IP4FilterItem());
+				setup.AddNewItem(FilterType.UDP, udp);
+				Assert.Equal("*True", Ui.Find<ListView>(setup, "FilterList").Items[1].Text);
+				Ui.Click(setup, "ApplyButton");
+			}
+
 			using (MainForm mf = new MainForm())
 			{
 				mf.Show();
 				ListView list = Ui.Find<ListView>(mf, "FilterList");
-				TCPUDPFilterItem udp = new TCPUDPFilterItem(FilterType.UDP);
-				udp.head.index = 99999;
-				mf.AddNewItem(FilterType.IP4, new IP4FilterItem());
-				mf.AddNewItem(FilterType.UDP, udp);
-				Assert.Equal("*True", list.Items[1].Text);
-				Ui.Click(mf, "ApplyButton");
-				Assert.Equal("True", list.Items[1].Text);
-
 				list.Items[0].Selected = true;
 				Assert.Equal("Any adapter", Ui.Find<Label>(mf, "AdapterLabel").Text);
 				Assert.NotEqual(Color.Red, list.Items[0].ForeColor);
@@ -67,8 +70,8 @@ namespace IPFilterGUI.Tests
 				Ui.Click(mf, "LogButton");
 				Assert.Equal("*False", row.Text);
 				Assert.Equal("True", row.SubItems[1].Text);
-				Assert.False(udp.head.active);
-				Assert.True(udp.head.log);
+				Assert.False(((FilterHeaderClass)row.filterdata).head.active);
+				Assert.True(((FilterHeaderClass)row.filterdata).head.log);
 
 				Ui.Click(mf, "UpButton");
 				Assert.Same(row, list.Items[0]);
@@ -80,6 +83,31 @@ namespace IPFilterGUI.Tests
 				Assert.Same(row, list.Items[1]);
 				Assert.Equal("*False", row.Text);
 				Assert.Equal("True", list.Items[0].Text);
+
+				// Applied, the new order is the loaded one.
+				Ui.Click(mf, "UpButton");
+				Ui.Click(mf, "ApplyButton");
+				Assert.Equal("False", row.Text);
+				Ui.Click(mf, "DownButton");
+				Assert.Equal("^False", row.Text);
+			}
+		}
+
+		[Fact]
+		public void ApplyRefusedByTheDriverKeepsTheMarkers()
+		{
+			Ui.NewRuleStore();
+			using (MainForm mf = new MainForm())
+			{
+				mf.Show();
+				mf.AddNewItem(FilterType.ICMP, new ICMPFilterItem());
+				System.Environment.SetEnvironmentVariable("IPFILTER_RULES", "/nonexistent/IPFilter.rules");
+				string caption = null;
+				Ui.WhenOpen(form => form != mf, form => { caption = form.Text; form.Close(); });
+				Ui.Click(mf, "ApplyButton");
+
+				Assert.Equal("Error", caption);
+				Assert.Equal("*True", Ui.Find<ListView>(mf, "FilterList").Items[0].Text);
 			}
 		}
 
