@@ -417,13 +417,12 @@ namespace IPFilterGUI
 		private void MoveSelected(int step)
 		{
 			FilterListItem item = this.SelectedFilter;
+			int index = (item == null) ? -1 : item.Index+step;
 
-			if(item == null || item.Index+step < 0 || item.Index+step >= this.FilterList.Items.Count)
+			if(index < 0 || index >= this.FilterList.Items.Count)
 				return;
 
-			FilterListItem other = (FilterListItem)this.FilterList.Items[item.Index+step];
-			int index = item.Index+step;
-
+			FilterListItem other = (FilterListItem)this.FilterList.Items[index];
 			this.FilterList.Items.Remove(item);
 			this.FilterList.Items.Insert(index, item);
 			item.Moved = true;
