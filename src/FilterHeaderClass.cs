@@ -22,10 +22,12 @@ namespace IPFilterGUI
 			
 			if(name != null)
 			{
-				// At most 31 characters are kept so a terminating zero always fits inside the
-				// 32-byte block.
+				// At most 31 characters, and no more than 31 bytes in the system code page, are
+				// kept so a terminating zero always fits inside the 32-byte block.
 				int len = name.Length > 31 ? 31 : name.Length;
-				System.Text.Encoding.Default.GetBytes(name, 0, len, array, pos);
+				while(System.Text.Encoding.Default.GetByteCount(name.Substring(0, len)) > 31)
+					len--;
+				len = System.Text.Encoding.Default.GetBytes(name, 0, len, array, pos);
 				array[pos+len] = 0;
 			}
 			else
@@ -47,9 +49,9 @@ namespace IPFilterGUI
 			active = (array[pos++] > 0);
 
 			// A zero first byte means no name, which round-trips with the null case in
-			// ToByteArray.
+			// ToByteArray. Otherwise the name ends at its terminating zero.
 			if(array[pos] != 0)
-				name = System.Text.Encoding.Default.GetString(array, pos, 32);
+				name = System.Text.Encoding.Default.GetString(array, pos, 32).Split('\0')[0];
 			else
 				name = null;
 			pos += 32;

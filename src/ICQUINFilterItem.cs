@@ -45,9 +45,10 @@ namespace IPFilterGUI
 			head.FromByteArray(array, ref pos);
 			addr.FromByteArray(array, ref pos);
 
-			// A zero first byte means no UIN (shown as "Any"). Otherwise all 16 bytes are decoded.
+			// A zero first byte means no UIN (shown as "Any"). Otherwise the UIN ends at its
+			// terminating zero.
 			if(array[pos] != 0)
-				uin = System.Text.Encoding.ASCII.GetString(array, pos, 16);
+				uin = System.Text.Encoding.ASCII.GetString(array, pos, 16).Split('\0')[0];
 			else
 				uin = null;
 

@@ -8,13 +8,6 @@ namespace IPFilterGUI.Tests
 {
 	public class MainFormTests
 	{
-		// Names and UINs read back padded with the zeros of their fixed-length fields, which the
-		// list does not draw.
-		static string Shown(string text)
-		{
-			return text.Replace("\0", "");
-		}
-
 		[Fact]
 		public void StartShowsTheRulesTheDriverHolds()
 		{
@@ -32,7 +25,7 @@ namespace IPFilterGUI.Tests
 				Assert.Single(list.Items);
 				Assert.Equal("True", list.Items[0].Text);
 				Assert.Equal("IP4", list.Items[0].SubItems[2].Text);
-				Assert.Equal("block all", Shown(list.Items[0].SubItems[3].Text));
+				Assert.Equal("block all", list.Items[0].SubItems[3].Text);
 			}
 		}
 
@@ -168,7 +161,7 @@ namespace IPFilterGUI.Tests
 				{
 					Assert.Equal("True", list.Items[i].Text);
 					Assert.Equal(types[i], list.Items[i].SubItems[2].Text);
-					Assert.Equal(descs[i], Shown(((FilterListItem)list.Items[i]).desc));
+					Assert.Equal(descs[i], ((FilterListItem)list.Items[i]).desc);
 				}
 				Assert.Contains("Speed limit = 64 Kb/s", descs[2]);
 				Assert.Contains("Text = GET /", descs[6]);
