@@ -30,7 +30,7 @@ namespace IPFilterGUI
 			public DateTime starttime;
 			public DateTime lastaccess;
 			public byte  prot;
-			public int   hashcode;
+			public string hashcode;
 			public uint  i_index;
 			public uint  sp;
 			public uint  dp;
@@ -251,7 +251,7 @@ namespace IPFilterGUI
 					uint[] desc = new uint[7];
 					IPListItem a;
 					DateTime t;
-					int hashcode;
+					string hashcode;
 
 					this.IPMonitorList.BeginUpdate();
 					this.showtime ++;
@@ -281,23 +281,25 @@ namespace IPFilterGUI
 					while (MainForm.GetPacket(desc) != 0)
 					{
 						byte prot = (byte)(desc[6] & 0xff);
+						ulong s = desc[0], d = desc[1];
 						switch (prot)
 						{
 							case (byte)IPPROTOCOL.TCP:
 							case (byte)IPPROTOCOL.UDP:
-								// The key XORs source, destination, both ports and the interface
-								// index, then the protocol; swapping source and destination gives
-								// the same key, so both directions of a flow share one row, and
-								// unrelated flows can collide.
-								hashcode = (int)(desc[0]^desc[1]^desc[2]^desc[3]^desc[5])^prot;
+								// The key holds both ends, address and port, the lower end first,
+								// then the interface index and the protocol; swapping source and
+								// destination gives the same key, so both directions of a flow
+								// share one row.
+								s = (s << 32) | desc[2];
+								d = (d << 32) | desc[3];
 								break;
 							default:
 								// Non-TCP/UDP packets ignore desc[2] and desc[3], so one row
 								// covers all traffic between two addresses on one interface for
 								// that protocol.
-								hashcode = (int)(desc[0]^desc[1]^desc[5])^prot;
 								break;
 						}
+						hashcode = String.Format("{0} {1} {2} {3}", Math.Min(s, d), Math.Max(s, d), desc[5], prot);
 						if (!this.listtbl.ContainsKey(hashcode))
 						{
 							a = new IPListItem(
