@@ -5,7 +5,7 @@ namespace IPFilterGUI
 		/// <summary>
 		/// 79 = 42 header + 19 address + 16 UIN bytes + 2 flag bytes.
 		/// </summary>
-		public int Size = (13+66);
+		public int Size = 79;
 		
 		public IP4Address addr;
 

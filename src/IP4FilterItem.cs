@@ -5,7 +5,7 @@ namespace IPFilterGUI
 	/// </summary>
 	internal class IP4FilterItem : FilterHeaderClass
 	{
-		public int Size = (13+50);
+		public int Size = 63;
 		
 		public IP4Address addr;
 

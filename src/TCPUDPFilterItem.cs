@@ -19,9 +19,9 @@ namespace IPFilterGUI
 			get
 			{
 				if(speed == 0)
-					return (13+56);
+					return 69;
 				else
-					return (13+56+20+4);
+					return 93;
 			}
 		}
 
