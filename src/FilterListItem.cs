@@ -94,8 +94,7 @@ namespace IPFilterGUI
 
 			// A copy of the rule's header; later changes go through active and log, not through
 			// this copy.
-			FilterHeader filter;
-			filter = new FilterHeader();
+			FilterHeader filter = new FilterHeader();
 
 			switch(ft)
 			{

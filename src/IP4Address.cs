@@ -133,10 +133,7 @@ namespace IPFilterGUI
 				return null;
 			}
 
-			string str = null;
-			str = String.Format("{0}.{1}.{2}.{3}", b1, b2, b3, b4);
-
-			return IPAddress.Parse(str);
+			return IPAddress.Parse(String.Format("{0}.{1}.{2}.{3}", b1, b2, b3, b4));
 		}
 
 		/// <summary>
