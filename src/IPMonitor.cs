@@ -411,15 +411,15 @@ namespace IPFilterGUI
 						tuif.head.index = item.i_index;
 						if (item.prot == (byte)IPPROTOCOL.UDP)
 						{
-							TCPUDPFilter tuif0 = new TCPUDPFilter(tuif, true);
-							if (tuif0.ShowDialog() == DialogResult.OK)
-								this.mf.AddNewItem(FilterType.UDP, tuif0.tuf);
+							TCPUDPFilter tcpudpf = new TCPUDPFilter(tuif, true);
+							if (tcpudpf.ShowDialog() == DialogResult.OK)
+								this.mf.AddNewItem(FilterType.UDP, tcpudpf.tuf);
 						}
 						else
 						{
-							TCPUDPFilter tuif0 = new TCPUDPFilter(tuif, false);
-							if (tuif0.ShowDialog() == DialogResult.OK)
-								this.mf.AddNewItem(FilterType.TCP, tuif0.tuf);
+							TCPUDPFilter tcpudpf = new TCPUDPFilter(tuif, false);
+							if (tcpudpf.ShowDialog() == DialogResult.OK)
+								this.mf.AddNewItem(FilterType.TCP, tcpudpf.tuf);
 						}
 						break;
 					default:
